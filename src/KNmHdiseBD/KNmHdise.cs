@@ -37,14 +37,14 @@ namespace KNmHdiseBD
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         /// <summary>
-        /// Retries once after both communication and timeout failures. A second failure raises a
-        /// raw CLR exception instead of a COMException, and ErrorCount and OwnerData come from the
-        /// retried call.
+        /// Retries once after a communication failure. A second failure raises a raw CLR exception
+        /// instead of a COMException, and ErrorCount and OwnerData come from the retried call. After
+        /// a timeout the server may already have applied the delta, so the channel is rebuilt and
+        /// the timeout is raised as a COMException instead of sending the delta again.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
             object obj2;
-            object obj3;
             try
             {
                 object obj5 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -70,15 +70,10 @@ namespace KNmHdiseBD
                 }
                 return obj2;
             }
-            catch (TimeoutException e)
+            catch (TimeoutException exception3)
             {
                 this.InicializaServer();
-                obj3 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obj3 == null)
-                {
-                    return DBNull.Value;
-                }
-                return obj3;
+                throw new COMException(exception3.GetType().FullName + this.Message);
             }
             catch (Exception exception)
             {
@@ -397,9 +392,11 @@ namespace KNmHdiseBD
         }
 
         /// <summary>
-        /// Retries once after both communication and timeout failures. pDataIN is cast again in
-        /// each path, so a non-array argument still surfaces as a COM error only through the
-        /// generic handler on the first attempt.
+        /// Retries once after a communication failure. After a timeout the server may already have
+        /// run the statements, so the channel is rebuilt and the timeout is raised as a COMException
+        /// instead of sending them again. pDataIN is cast again in each path, so a non-array
+        /// argument still surfaces as a COM error only through the generic handler on the first
+        /// attempt.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -407,9 +404,6 @@ namespace KNmHdiseBD
             int num2;
             object[] objArray;
             int num;
-            object[] objArray3;
-            object[] objArray4;
-            int num3;
             try
             {
                 object[] objArray1 = (object[]) pDataIN;
@@ -429,13 +423,10 @@ namespace KNmHdiseBD
                 pDataOUT = objArray2;
                 return num;
             }
-            catch (TimeoutException e)
+            catch (TimeoutException exception3)
             {
                 this.InicializaServer();
-                objArray3 = (object[]) pDataIN;
-                num3 = this.com.EjecutarSQL(objArray3, out objArray4, out pStError);
-                pDataOUT = objArray4;
-                return num3;
+                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
             }
             catch (Exception exception)
             {
@@ -530,8 +521,8 @@ namespace KNmHdiseBD
 
         /// <summary>
         /// The payload is stored before the call so that later reconnects can repeat the login.
-        /// Communication and timeout failures do not throw. They return 0, set the output data to
-        /// 0, and set the error text to the exception message.
+        /// Communication and timeout failures do not throw. They return 1, the failed-login value,
+        /// set the output data to 0, and set the error text to the exception message.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -552,13 +543,13 @@ namespace KNmHdiseBD
             {
                 p_data_out = 0;
                 p_txtError = exception2.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException exception3)
             {
                 p_data_out = 0;
                 p_txtError = exception3.Message;
-                return 0;
+                return 1;
             }
             catch (Exception exception4)
             {
@@ -567,10 +558,14 @@ namespace KNmHdiseBD
         }
 
         /// <summary>
-        /// Each call creates a new channel, and the previous channel is not closed here.
+        /// Each call creates a new channel and aborts the previous one, which may be faulted.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
+            if (this.com != null)
+            {
+                ((ServiceModel.IClientChannel)this.com).Abort();
+            }
             this.g_valueA = valueA;
             this.g_valueB = valueB;
             this.com = new KactusDiscovery.ServiceWrapper<AppServerClient.ServiceReference.IAppService>(valueA, valueB).Channel;

@@ -15,6 +15,13 @@ namespace AppServer
         private object[] company;
         private List<string> providerNames = new List<string>();
 
+        /// <summary>
+        /// Set by a test: EjecutarSQL and AS_ApplyUpdates count each run in Runs and then wait this
+        /// long before they answer, as a slow database would.
+        /// </summary>
+        public static TimeSpan ReplyDelay;
+        public static int Runs;
+
         public static void Main(string[] args)
         {
             using (ServiceHost host = Open(int.Parse(args[0])))
@@ -54,6 +61,7 @@ namespace AppServer
         {
             pDataOUT = pDataIN;
             pStError = "";
+            Run();
             return pDataIN.Length;
         }
 
@@ -109,6 +117,7 @@ namespace AppServer
         {
             this.Use(ProviderName);
             ErrorCount = 0;
+            Run();
             return null;
         }
 
@@ -139,6 +148,12 @@ namespace AppServer
         public object AS_GetProviderNames()
         {
             return string.Join(",", this.providerNames);
+        }
+
+        private static void Run()
+        {
+            Interlocked.Increment(ref Runs);
+            Thread.Sleep(ReplyDelay);
         }
 
         private void Use(string providerName)

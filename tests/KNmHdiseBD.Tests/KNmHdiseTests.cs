@@ -3,6 +3,7 @@ namespace KNmHdiseBD.Tests
     using System;
     using System.Net;
     using System.Net.Sockets;
+    using System.Reflection;
     using System.Runtime.InteropServices;
     using System.ServiceModel;
     using AppServer;
@@ -32,6 +33,7 @@ namespace KNmHdiseBD.Tests
 
         public void Dispose()
         {
+            AppService.ReplyDelay = TimeSpan.Zero;
             this.host.Abort();
         }
 
@@ -49,7 +51,7 @@ namespace KNmHdiseBD.Tests
         {
             this.Login();
             this.host.Abort();
-            Assert.Equal(0, this.client.ProgramLogin(new object[] { "ana" }, out this.dataOut, out this.error));
+            Assert.Equal(1, this.client.ProgramLogin(new object[] { "ana" }, out this.dataOut, out this.error));
             Assert.Equal(0, this.dataOut);
             Assert.False(string.IsNullOrEmpty(this.error));
         }
@@ -62,6 +64,22 @@ namespace KNmHdiseBD.Tests
             Assert.Equal(2, this.client.EjecutarSQL(statements, out this.dataOut, out this.error));
             Assert.Equal(statements, this.dataOut);
             Assert.Equal("", this.error);
+        }
+
+        [Fact]
+        public void AStatementOrUpdateWhoseReplyTimesOutIsNotSentAgain()
+        {
+            this.Login();
+            Midas.IAppServer provider = this.client;
+            object ownerData = null;
+            int errorCount;
+            int runs = AppService.Runs;
+            AppService.ReplyDelay = TimeSpan.FromSeconds(2);
+            this.SetReplyTimeout(TimeSpan.FromSeconds(1));
+            Assert.Throws<COMException>(() => this.client.EjecutarSQL(new object[] { "INSERT INTO cargos VALUES (1)" }, out this.dataOut, out this.error));
+            this.SetReplyTimeout(TimeSpan.FromSeconds(1));
+            Assert.Throws<COMException>(() => provider.AS_ApplyUpdates("dspA", new byte[] { 1 }, -1, out errorCount, ref ownerData));
+            Assert.Equal(runs + 2, AppService.Runs);
         }
 
         [Fact]
@@ -159,6 +177,9 @@ namespace KNmHdiseBD.Tests
             object ownerData = null;
             int recsOut;
             this.RestartServer();
+            // Mono reports the dropped session as a timeout, so the statement is not sent again, but
+            // the channel is rebuilt for the next one.
+            Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => this.client.EjecutarSQL(new object[] { "SELECT 1" }, out this.dataOut, out this.error)).Message);
             Assert.Equal(1, this.client.EjecutarSQL(new object[] { "SELECT 1" }, out this.dataOut, out this.error));
             this.RestartServer();
             Assert.Equal(new object[] { "SELECT 1", "" }, provider.AS_GetRecords("dspA", 5, out recsOut, 0, "SELECT 1", ref parameters, ref ownerData));
@@ -183,6 +204,12 @@ namespace KNmHdiseBD.Tests
         private void Login()
         {
             Assert.Equal(0, this.client.ProgramLogin(new object[] { "ana", "secret" }, out this.dataOut, out this.error));
+        }
+
+        private void SetReplyTimeout(TimeSpan timeout)
+        {
+            object channel = typeof(KNmHdise).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this.client);
+            ((IContextChannel)channel).OperationTimeout = timeout;
         }
 
         private void RestartServer()
