@@ -60,7 +60,7 @@ namespace KNmHdiseBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (ServiceModel.CommunicationException e)
+            catch (ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 obj2 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -106,7 +106,7 @@ namespace KNmHdiseBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (ServiceModel.CommunicationException e)
+            catch (ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 return this.com.AS_DataRequest(ProviderName, dataArray);
@@ -159,7 +159,7 @@ namespace KNmHdiseBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (ServiceModel.CommunicationException e)
+            catch (ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 return this.com.AS_GetParams(ProviderName, ref OwnerData);
@@ -184,7 +184,7 @@ namespace KNmHdiseBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (ServiceModel.CommunicationException e)
+            catch (ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 return this.com.AS_GetProviderNames();
@@ -240,14 +240,14 @@ namespace KNmHdiseBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (ServiceModel.CommunicationException e)
+            catch (ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 obj3 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref prms, ref OwnerData);
                 Params = "";
                 return obj3;
             }
-            catch (TimeoutException e)
+            catch (TimeoutException)
             {
                 this.InicializaServer();
                 obj4 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref prms, ref OwnerData);
@@ -270,7 +270,7 @@ namespace KNmHdiseBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (ServiceModel.CommunicationException e)
+            catch (ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -415,7 +415,7 @@ namespace KNmHdiseBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (ServiceModel.CommunicationException e)
+            catch (ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 objArray = (object[]) pDataIN;
