@@ -44,17 +44,16 @@ namespace KNmHdiseBD
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object obj2;
             try
             {
-                object obj5 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is returned as DBNull.Value so the COM caller receives an empty
                 // variant instead of nothing.
-                if (obj5 == null)
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
-                return obj5;
+                return result;
             }
             catch (ServiceModel.FaultException exception)
             {
@@ -63,12 +62,12 @@ namespace KNmHdiseBD
             catch (ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
-                obj2 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obj2 == null)
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
-                return obj2;
+                return result;
             }
             catch (TimeoutException exception3)
             {
@@ -207,9 +206,6 @@ namespace KNmHdiseBD
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
             object[] prms;
-            object obj2;
-            object obj3;
-            object obj4;
             // A null CommandText is sent as an empty string.
             if (CommandText == null)
             {
@@ -232,9 +228,9 @@ namespace KNmHdiseBD
             }
             try
             {
-                obj2 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref prms, ref OwnerData);
+                object records = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref prms, ref OwnerData);
                 Params = "";
-                return obj2;
+                return records;
             }
             catch (ServiceModel.FaultException exception)
             {
@@ -243,16 +239,16 @@ namespace KNmHdiseBD
             catch (ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
-                obj3 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref prms, ref OwnerData);
+                object records = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref prms, ref OwnerData);
                 Params = "";
-                return obj3;
+                return records;
             }
             catch (TimeoutException)
             {
                 this.InicializaServer();
-                obj4 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref prms, ref OwnerData);
+                object records = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref prms, ref OwnerData);
                 Params = "";
-                return obj4;
+                return records;
             }
             catch (Exception exception)
             {
@@ -319,8 +315,7 @@ namespace KNmHdiseBD
             {
                 // The argument must be an object array. Any other type fails here and is reported
                 // as an InvalidCastException COM error.
-                object[] objArray = (object[]) pDataIN;
-                this.com.AsignaEmpresa(objArray);
+                this.com.AsignaEmpresa((object[]) pDataIN);
             }
             catch (ServiceModel.FaultException exception)
             {
@@ -368,10 +363,9 @@ namespace KNmHdiseBD
         {
             try
             {
-                object[] pArray;
-                object[] objArray2 = (object[]) pArrPrograma;
-                this.com.BuscarPathProgramaArreglo(objArray2, pStParams, pStTipUsua, pStCodUsua, out pArray);
-                pDataOUT = pArray;
+                object[] dataOut;
+                this.com.BuscarPathProgramaArreglo((object[]) pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataOut);
+                pDataOUT = dataOut;
             }
             catch (ServiceModel.FaultException exception)
             {
@@ -400,16 +394,12 @@ namespace KNmHdiseBD
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            object[] objArray2;
-            int num2;
-            object[] objArray;
-            int num;
+            object[] dataOut;
             try
             {
-                object[] objArray1 = (object[]) pDataIN;
-                num2 = this.com.EjecutarSQL(objArray1, out objArray2, out pStError);
-                pDataOUT = objArray2;
-                return num2;
+                int result = this.com.EjecutarSQL((object[]) pDataIN, out dataOut, out pStError);
+                pDataOUT = dataOut;
+                return result;
             }
             catch (ServiceModel.FaultException exception)
             {
@@ -418,10 +408,9 @@ namespace KNmHdiseBD
             catch (ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
-                objArray = (object[]) pDataIN;
-                num = this.com.EjecutarSQL(objArray, out objArray2, out pStError);
-                pDataOUT = objArray2;
-                return num;
+                int result = this.com.EjecutarSQL((object[]) pDataIN, out dataOut, out pStError);
+                pDataOUT = dataOut;
+                return result;
             }
             catch (TimeoutException exception3)
             {
@@ -438,8 +427,7 @@ namespace KNmHdiseBD
         {
             try
             {
-                object[] objArray = (object[]) pDataIN;
-                return this.com.GenerarRMT(objArray);
+                return this.com.GenerarRMT((object[]) pDataIN);
             }
             catch (ServiceModel.FaultException exception)
             {
@@ -465,22 +453,22 @@ namespace KNmHdiseBD
         /// </summary>
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] objArray;
+            object[] dataIn;
             if (pDataIN is DBNull)
             {
-                objArray = new object[1];
-                objArray[0] = "";
+                dataIn = new object[1];
+                dataIn[0] = "";
             }
             else
             {
-                objArray = (object[]) pDataIN;
+                dataIn = (object[]) pDataIN;
             }
             try
             {
-                object[] objArray2;
-                int num = this.com.Generic(objArray, out objArray2);
-                pDataOUT = objArray2;
-                return num;
+                object[] dataOut;
+                int result = this.com.Generic(dataIn, out dataOut);
+                pDataOUT = dataOut;
+                return result;
             }
             catch (ServiceModel.FaultException exception)
             {
@@ -529,11 +517,10 @@ namespace KNmHdiseBD
             try
             {
                 this.g_data_in = p_data_in;
-                object[] pDataIN = (object[]) p_data_in;
-                object[] pDataOUT;
-                int num = this.com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
-                p_data_out = pDataOUT;
-                return num;
+                object[] dataOut;
+                int result = this.com.ProgramLogin((object[]) p_data_in, out dataOut, out p_txtError);
+                p_data_out = dataOut;
+                return result;
             }
             catch (ServiceModel.FaultException exception)
             {
