@@ -69,10 +69,10 @@ namespace KNmHdiseBD
                 }
                 return result;
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
                 this.InicializaServer();
-                throw new COMException(exception3.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
             catch (Exception exception)
             {
@@ -110,13 +110,13 @@ namespace KNmHdiseBD
                 this.InicializaServer();
                 return this.com.AS_DataRequest(ProviderName, dataArray);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + exception4.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -134,17 +134,17 @@ namespace KNmHdiseBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (ServiceModel.CommunicationException exception2)
+            catch (ServiceModel.CommunicationException exception)
             {
-                throw new COMException(exception2.Message);
+                throw new COMException(exception.Message);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + exception4.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -163,13 +163,13 @@ namespace KNmHdiseBD
                 this.InicializaServer();
                 return this.com.AS_GetParams(ProviderName, ref OwnerData);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + exception4.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -188,13 +188,13 @@ namespace KNmHdiseBD
                 this.InicializaServer();
                 return this.com.AS_GetProviderNames();
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + exception4.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -271,13 +271,13 @@ namespace KNmHdiseBD
                 this.InicializaServer();
                 return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + exception4.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -295,17 +295,17 @@ namespace KNmHdiseBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (ServiceModel.CommunicationException exception2)
+            catch (ServiceModel.CommunicationException exception)
             {
-                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+                throw new COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -321,17 +321,17 @@ namespace KNmHdiseBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (ServiceModel.CommunicationException exception2)
+            catch (ServiceModel.CommunicationException exception)
             {
-                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+                throw new COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -345,17 +345,17 @@ namespace KNmHdiseBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (ServiceModel.CommunicationException exception2)
+            catch (ServiceModel.CommunicationException exception)
             {
-                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+                throw new COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -371,17 +371,17 @@ namespace KNmHdiseBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (ServiceModel.CommunicationException exception2)
+            catch (ServiceModel.CommunicationException exception)
             {
-                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+                throw new COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -412,10 +412,10 @@ namespace KNmHdiseBD
                 pDataOUT = dataOut;
                 return result;
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
                 this.InicializaServer();
-                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
             catch (Exception exception)
             {
@@ -433,17 +433,17 @@ namespace KNmHdiseBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (ServiceModel.CommunicationException exception2)
+            catch (ServiceModel.CommunicationException exception)
             {
-                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+                throw new COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -474,17 +474,17 @@ namespace KNmHdiseBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (ServiceModel.CommunicationException exception2)
+            catch (ServiceModel.CommunicationException exception)
             {
-                throw new COMException(exception2.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + exception4.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -526,21 +526,21 @@ namespace KNmHdiseBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (ServiceModel.CommunicationException exception2)
+            catch (ServiceModel.CommunicationException exception)
             {
                 p_data_out = 0;
-                p_txtError = exception2.Message;
+                p_txtError = exception.Message;
                 return 1;
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
                 p_data_out = 0;
-                p_txtError = exception3.Message;
+                p_txtError = exception.Message;
                 return 1;
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.Message);
+                throw new COMException(exception.Message);
             }
         }
 
